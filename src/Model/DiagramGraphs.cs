@@ -1,15 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Xml.Schema;
-using ZALRELIN.Tapioca;
-using ZALRELIN.Tapioca.Linkbase;
-using ZALRELIN.Tapioca.Taxonomy;
+using WMM.Tapioca;
+using WMM.Tapioca.Linkbase;
+using WMM.Tapioca.Taxonomy;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Text;
-using ZALRELIN.Tapioca.Formula;
-using ZALRELIN.Tapioca.Formula.Filters;
-using ZALRELIN.Tapioca.XbrlDimension;
+using WMM.Tapioca.Formula;
+using WMM.Tapioca.Formula.Filters;
+using WMM.Tapioca.XbrlDimension;
 
 
 namespace TapiocaWpf.Model
