@@ -888,8 +888,8 @@ namespace TapiocaWpf.Rendering
             BuildHypercube();
         }
         /// <summary>
-        /// This returns the value of the first FactItem whose concept name matches, scanning the
-        /// list in order. It returns null for a null name or when nothing matches.
+        /// This returns the value of the first FactItem whose concept name and context match,
+        /// scanning the list in order. It returns null for a null name or when nothing matches.
         /// </summary>
         private string GetValueFact(string conceptName, string instantPeriod, List<Fact> factList)
         {
@@ -900,7 +900,7 @@ namespace TapiocaWpf.Rendering
             {
                 var factItem = item as FactItem;
 
-                if (factItem != null && item.Concept.Name.Equals(conceptName))
+                if (factItem != null && item.Concept.Name.Equals(conceptName) && factItem.ContextRef == instantPeriod)
                 {
                     return factItem.Value;
                 }

@@ -25,9 +25,9 @@ namespace TapiocaWpf.Views
             string findTxt = this.search.Text;
 
             string text = textEditor.Text;
-            // Searches from offset 0 every time, so it lands on the first match whatever the
-            // caret. An empty search text yields 0, which selects nothing at the start.
-            int num = text.IndexOf(findTxt);
+            // Searches from the caret, which Select leaves at the end of the last match, so each
+            // Find Next moves on. An empty search text yields the caret, which selects nothing.
+            int num = text.IndexOf(findTxt, textEditor.CaretOffset);
             if (num < 0)
                 return;
 

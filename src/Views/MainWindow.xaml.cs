@@ -638,7 +638,7 @@ namespace TapiocaWpf.Views
         {
             foreach (TreeViewItem treeNode in linkbaseNode.Items)
             {
-                if (treeNode.Name == xp.Url)
+                if (treeNode.Tag as string == xp.Url)
                 {                    
                     return true;
                 }
@@ -794,9 +794,9 @@ namespace TapiocaWpf.Views
                 
                 foreach (TaxonomySchema schema in xbrlDoc.Dts.TaxonomySchemas)
                 {
-                    // Only schemas whose parent document is an instance document are added to the
-                    // validation set.
-                    if (schema.ParentDocument is InstanceDocument)
+                    // Only the schemas that the document itself names are added to the validation
+                    // set.
+                    if (schema.ParentDocument == xbrlDoc)
                     {
                         xmlSchemaSet.Add(schema.XmlSchemaSet);
                     }
@@ -1850,7 +1850,7 @@ namespace TapiocaWpf.Views
             MenuItem item = sender as MenuItem;
             if (item != null)
             {                
-                ContextMenu ctx = item.ContextMenu;                              
+                ContextMenu ctx = item.Parent as ContextMenu;                              
             
                 if (ctx != null)
                 {

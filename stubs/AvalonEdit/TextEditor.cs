@@ -66,9 +66,12 @@ namespace ICSharpCode.AvalonEdit
             set { textBox.Text = value; }
         }
 
+        /// <summary>
+        /// The caret: the end of the selection, where Select leaves it.
+        /// </summary>
         public int CaretOffset
         {
-            get { return textBox.CaretIndex; }
+            get { return textBox.SelectionStart + textBox.SelectionLength; }
             set { textBox.CaretIndex = value; }
         }
 
