@@ -4,6 +4,7 @@ using WMM.Tapioca;
 using WMM.Tapioca.Formula;
 using WMM.Tapioca.Instance;
 using WMM.Tapioca.Linkbase;
+using WMM.Tapioca.Taxonomy;
 using WMM.Tapioca.Utilities;
 using WMM.Tapioca.Validate;
 using Xunit;
@@ -59,6 +60,49 @@ namespace TapiocaWpf.Tests
 
             string error = Assert.Single(TestTaxonomy.LoggedErrors());
             Assert.Contains("Fact Assets (bad-context.xbrl line 8): context nowhere does not exist.", error);
+        }
+
+        [Fact]
+        public void DtsChecksFindNothingInTheTestTaxonomy()
+        {
+            DTS dts = TestTaxonomy.OpenInstance("eg-instance.xbrl").Dts;
+            TestTaxonomy.LoggedErrors();
+
+            RunDtsChecks(dts);
+
+            Assert.Empty(TestTaxonomy.LoggedErrors());
+        }
+
+        [Fact]
+        public void DtsChecksLogEachBrokenRuleOfASchemaOpenedOnItsOwn()
+        {
+            XmlCachingResolver resolver = new XmlCachingResolver(true);
+            TaxonomySchema schema = new TaxonomySchema(new XbrlDocument(null, TestTaxonomy.Data("broken.xsd"), string.Empty, string.Empty, resolver), resolver);
+            TestTaxonomy.LoggedErrors();
+
+            RunDtsChecks(schema.Dts);
+
+            string[] errors = TestTaxonomy.LoggedErrors();
+            Assert.Contains("Concept Undated is an item without xbrli:periodType.", errors);
+            Assert.Contains("Concept Named has xbrli:balance but is not a monetary item.", errors);
+            Assert.Contains("Role http://example.com/role/twice is declared 2 times.", errors);
+            Assert.Contains("Arc Sales -> Axis (http://xbrl.org/int/dim/arcrole/all): its target is not a hypercube.", errors);
+            Assert.Contains("Arc Sales -> Axis (http://xbrl.org/int/dim/arcrole/all): xbrldt:contextElement is missing.", errors);
+            Assert.Contains("Arc Sales -> Axis (http://xbrl.org/int/dim/arcrole/hypercube-dimension): its source is not a hypercube.", errors);
+            Assert.Contains("va_broken: the variable-set arc to v_sales has no name.", errors);
+            Assert.Contains(errors, e => e.StartsWith("va_broken: the expression $sales eq ( does not compile"));
+            Assert.Equal(8, errors.Length);
+        }
+
+        /// <summary>
+        /// The checks of Validate DTS, in MainWindow's order.
+        /// </summary>
+        private static void RunDtsChecks(DTS dts)
+        {
+            new ValidateDts(dts);
+            new ValidateLinkbases(dts);
+            new ValidateDimensionalTaxonomy(dts);
+            new ValidateLinkbaseFormula(dts);
         }
 
         [Fact]
