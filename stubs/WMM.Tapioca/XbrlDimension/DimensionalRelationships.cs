@@ -132,9 +132,12 @@ namespace WMM.Tapioca.XbrlDimension
         public bool Usable { get; private set; }
     }
 
-    public class Hypercube
+    /// <summary>
+    /// A hypercube, dimension or domain: the concept that plays that part.
+    /// </summary>
+    public abstract class DimensionalConcept
     {
-        internal Hypercube(Concept concept)
+        internal DimensionalConcept(Concept concept)
         {
             Concept = concept;
         }
@@ -142,14 +145,20 @@ namespace WMM.Tapioca.XbrlDimension
         public Concept Concept { get; private set; }
     }
 
-    public class Dimension
+    public class Hypercube : DimensionalConcept
+    {
+        internal Hypercube(Concept concept)
+            : base(concept)
+        {
+        }
+    }
+
+    public class Dimension : DimensionalConcept
     {
         internal Dimension(Concept concept)
+            : base(concept)
         {
-            Concept = concept;
         }
-
-        public Concept Concept { get; private set; }
 
         /// <summary>
         /// The target of its dimension-default arc, or null.
@@ -159,14 +168,12 @@ namespace WMM.Tapioca.XbrlDimension
         public string DefaultDimensionRole { get; internal set; }
     }
 
-    public class Domain
+    public class Domain : DimensionalConcept
     {
         internal Domain(Concept concept)
+            : base(concept)
         {
-            Concept = concept;
         }
-
-        public Concept Concept { get; private set; }
     }
 
     /// <summary>

@@ -131,35 +131,31 @@ namespace WMM.Tapioca.XbrlDimension
 
         private Hypercube GetHypercube(Concept concept)
         {
-            Hypercube hypercube;
-            if (!hypercubes.TryGetValue(concept, out hypercube))
-            {
-                hypercube = new Hypercube(concept);
-                hypercubes.Add(concept, hypercube);
-            }
-            return hypercube;
+            return GetOrAdd(hypercubes, concept, c => new Hypercube(c));
         }
 
         private Dimension GetDimension(Concept concept)
         {
-            Dimension dimension;
-            if (!dimensions.TryGetValue(concept, out dimension))
-            {
-                dimension = new Dimension(concept);
-                dimensions.Add(concept, dimension);
-            }
-            return dimension;
+            return GetOrAdd(dimensions, concept, c => new Dimension(c));
         }
 
         private Domain GetDomain(Concept concept)
         {
-            Domain domain;
-            if (!domains.TryGetValue(concept, out domain))
+            return GetOrAdd(domains, concept, c => new Domain(c));
+        }
+
+        /// <summary>
+        /// One object per concept, so that callers can compare them by reference.
+        /// </summary>
+        private static T GetOrAdd<T>(Dictionary<Concept, T> objects, Concept concept, Func<Concept, T> create)
+        {
+            T value;
+            if (!objects.TryGetValue(concept, out value))
             {
-                domain = new Domain(concept);
-                domains.Add(concept, domain);
+                value = create(concept);
+                objects.Add(concept, value);
             }
-            return domain;
+            return value;
         }
     }
 
