@@ -1,6 +1,7 @@
 // Stands in for the WMM.Tapioca XBRL library, which no registry serves (see README.md).
 using System;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
 using WMM.Tapioca.Utilities;
@@ -29,7 +30,7 @@ namespace WMM.Tapioca
         public XbrlDocument ParentDocument { get; private set; }
 
         /// <summary>
-        /// "xbrl", "schema" or "linkbase" by the root element's local name; else that name.
+        /// The root element's local name: "xbrl", "schema", "linkbase", or another for plain XML.
         /// </summary>
         public string DocType { get; private set; }
 
@@ -56,16 +57,8 @@ namespace WMM.Tapioca
             }
             PathFile = Uri.IsFile ? Uri.LocalPath : Uri.AbsoluteUri;
             FileName = Uri.UnescapeDataString(Uri.Segments[Uri.Segments.Length - 1]);
-            string rootName = ThisXDocument.Root.Name.LocalName;
-            DocType = rootName;
-            NamespaceManager = new XmlNamespaceManager(new NameTable());
-            foreach (XAttribute attribute in ThisXDocument.Root.Attributes())
-            {
-                if (attribute.IsNamespaceDeclaration && attribute.Name.Namespace == XNamespace.Xmlns)
-                {
-                    NamespaceManager.AddNamespace(attribute.Name.LocalName, attribute.Value);
-                }
-            }
+            DocType = ThisXDocument.Root.Name.LocalName;
+            NamespaceManager = Namespaces(ThisXDocument.Root);
         }
 
         /// <summary>
@@ -81,6 +74,22 @@ namespace WMM.Tapioca
             NamespaceManager = document.NamespaceManager;
             Uri = document.Uri;
             Role = document.Role;
+        }
+
+        /// <summary>
+        /// The prefixes declared on the element and its ancestors.
+        /// </summary>
+        internal static XmlNamespaceManager Namespaces(XElement element)
+        {
+            XmlNamespaceManager namespaces = new XmlNamespaceManager(new NameTable());
+            foreach (XAttribute declaration in element.AncestorsAndSelf().Reverse().SelectMany(e => e.Attributes()))
+            {
+                if (declaration.IsNamespaceDeclaration && declaration.Name.Namespace == XNamespace.Xmlns)
+                {
+                    namespaces.AddNamespace(declaration.Name.LocalName, declaration.Value);
+                }
+            }
+            return namespaces;
         }
 
         /// <summary>

@@ -183,23 +183,13 @@ namespace WMM.Tapioca.Formula
         {
             try
             {
-                return XPath2Expression.Compile(expression, Namespaces(element)).Evaluate(null, bindings);
+                return XPath2Expression.Compile(expression, XbrlDocument.Namespaces(element)).Evaluate(null, bindings);
             }
             catch (XPath2Exception ex)
             {
                 log.Error("Expression " + expression + ": " + ex.Message);
                 return null;
             }
-        }
-
-        internal static XmlNamespaceManager Namespaces(XElement element)
-        {
-            XmlNamespaceManager namespaces = new XmlNamespaceManager(new NameTable());
-            foreach (XAttribute declaration in element.AncestorsAndSelf().Reverse().SelectMany(e => e.Attributes()).Where(a => a.IsNamespaceDeclaration && a.Name.Namespace == XNamespace.Xmlns))
-            {
-                namespaces.AddNamespace(declaration.Name.LocalName, declaration.Value);
-            }
-            return namespaces;
         }
 
         private static XmlQualifiedName QName(string name, XElement scope)

@@ -45,15 +45,15 @@ namespace WMM.Tapioca.Linkbase
 
         internal XElement Element { get; private set; }
 
-        public string LocalName { get; private set; }
+        internal string LocalName { get; private set; }
 
-        public string Role { get; private set; }
+        internal string Role { get; private set; }
 
         public List<Locator> Locators { get; private set; }
 
-        public List<XElement> Resources { get; private set; }
+        internal List<XElement> Resources { get; private set; }
 
-        public List<Arc> Arcs { get; private set; }
+        internal List<Arc> Arcs { get; private set; }
 
         /// <summary>
         /// Whether a locator or a resource of this link carries the label.

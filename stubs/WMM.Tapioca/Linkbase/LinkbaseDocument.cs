@@ -47,6 +47,6 @@ namespace WMM.Tapioca.Linkbase
             get { return Role; }
         }
 
-        public List<ExtendedLink> ExtendedLinks { get; private set; }
+        internal List<ExtendedLink> ExtendedLinks { get; private set; }
     }
 }

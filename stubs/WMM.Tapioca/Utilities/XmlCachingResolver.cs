@@ -25,7 +25,7 @@ namespace WMM.Tapioca.Utilities
         /// <summary>
         /// The folder the web documents are kept in, one subfolder per host.
         /// </summary>
-        public static string CacheFolder
+        private static string CacheFolder
         {
             get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Tapioca", "Cache"); }
         }

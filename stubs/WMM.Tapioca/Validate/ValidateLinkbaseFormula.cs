@@ -32,7 +32,7 @@ namespace WMM.Tapioca.Validate
                 {
                     try
                     {
-                        XPath2Expression.Compile(expression, FormulaProcessor.Namespaces(variableSet.Element));
+                        XPath2Expression.Compile(expression, XbrlDocument.Namespaces(variableSet.Element));
                     }
                     catch (XPath2Exception ex)
                     {

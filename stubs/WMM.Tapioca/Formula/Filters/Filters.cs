@@ -55,8 +55,8 @@ namespace WMM.Tapioca.Formula.Filters
                 if (qname.Name.LocalName == "qname")
                 {
                     int colon = value.IndexOf(':');
-                    string prefix = colon < 0 ? string.Empty : value.Substring(0, colon);
-                    ConceptNames.Add(new XmlQualifiedName(value.Substring(colon + 1), qname.GetNamespaceOfPrefix(prefix) == null ? string.Empty : qname.GetNamespaceOfPrefix(prefix).NamespaceName));
+                    XNamespace ns = colon < 0 ? qname.GetDefaultNamespace() : qname.GetNamespaceOfPrefix(value.Substring(0, colon));
+                    ConceptNames.Add(new XmlQualifiedName(value.Substring(colon + 1), ns == null ? string.Empty : ns.NamespaceName));
                 }
             }
         }
