@@ -26,13 +26,8 @@ namespace WMM.Tapioca.Formula
         public FormulaProcessor(DTS dts, bool writeReport)
         {
             HtmlReport report = new HtmlReport();
-            InstanceDocument instance = dts.Entry as InstanceDocument;
-            if (instance == null || instance.Facts.Count == 0)
-            {
-                report.Paragraph("The DTS has no instance facts: there is nothing to evaluate.");
-                log.Info("Formula: the DTS has no instance facts.");
-            }
-            else
+            InstanceDocument instance = report.InstanceWithFacts(dts, log);
+            if (instance != null)
             {
                 DtsFormula formula = dts.DtsFormula;
                 foreach (ValueAssertion assertion in formula.ValueAssertions)

@@ -3,6 +3,8 @@ using System;
 using System.IO;
 using System.Net;
 using System.Text;
+using log4net;
+using WMM.Tapioca.Instance;
 
 namespace WMM.Tapioca.Utilities
 {
@@ -16,6 +18,22 @@ namespace WMM.Tapioca.Utilities
         internal static string PathOf(string fileName)
         {
             return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Tapioca", fileName);
+        }
+
+        /// <summary>
+        /// The instance the DTS was discovered from, when it has facts; else null, and the page
+        /// and the log say so.
+        /// </summary>
+        internal InstanceDocument InstanceWithFacts(DTS dts, ILog log)
+        {
+            InstanceDocument instance = dts.Entry as InstanceDocument;
+            if (instance == null || instance.Facts.Count == 0)
+            {
+                Paragraph("The DTS has no instance facts: there is nothing to check.");
+                log.Info("The DTS has no instance facts: there is nothing to check.");
+                return null;
+            }
+            return instance;
         }
 
         internal void Heading(string text)

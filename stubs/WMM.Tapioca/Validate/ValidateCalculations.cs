@@ -23,13 +23,8 @@ namespace WMM.Tapioca.Validate
         public ValidateCalculations(DTS dts, bool writeReport)
         {
             HtmlReport report = new HtmlReport();
-            InstanceDocument instance = dts.Entry as InstanceDocument;
-            if (instance == null || instance.Facts.Count == 0)
-            {
-                report.Paragraph("The DTS has no instance facts: there is nothing to check.");
-                log.Info("Calculation: the DTS has no instance facts.");
-            }
-            else
+            InstanceDocument instance = report.InstanceWithFacts(dts, log);
+            if (instance != null)
             {
                 List<FactItem> items = instance.Facts.OfType<FactItem>().ToList();
                 report.TableHeader("Network", "Summation", "Context", "Reported", "Computed", "Result");
