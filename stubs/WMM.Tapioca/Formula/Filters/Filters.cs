@@ -36,7 +36,12 @@ namespace WMM.Tapioca.Formula.Filters
         /// </summary>
         internal string Text(string localName)
         {
-            XElement child = Element.Descendants().FirstOrDefault(e => e.Name.LocalName == localName);
+            return Text(Element, localName);
+        }
+
+        internal static string Text(XElement element, string localName)
+        {
+            XElement child = element.Descendants().FirstOrDefault(e => e.Name.LocalName == localName);
             return child == null ? null : child.Value.Trim();
         }
     }
@@ -89,20 +94,18 @@ namespace WMM.Tapioca.Formula.Filters
         internal ExplicitDimensionFilter(XElement element)
             : base(element)
         {
-            XElement dimension = element.Elements().FirstOrDefault(e => e.Name.LocalName == "dimension");
-            Dimension = dimension == null ? null : dimension.Value.Trim();
+            Dimension = Text("dimension");
             MembersModel = new List<MemberModel>();
             foreach (XElement member in element.Elements().Where(e => e.Name.LocalName == "member"))
             {
-                Filter part = new Filter(member);
                 MembersModel.Add(new MemberModel
                 {
-                    QName = part.Text("qname"),
-                    QnameExpression = part.Text("qnameExpression"),
-                    Variable = part.Text("variable"),
-                    Linkrole = part.Text("linkrole"),
-                    Arcrole = part.Text("arcrole"),
-                    Axis = part.Text("axis")
+                    QName = Text(member, "qname"),
+                    QnameExpression = Text(member, "qnameExpression"),
+                    Variable = Text(member, "variable"),
+                    Linkrole = Text(member, "linkrole"),
+                    Arcrole = Text(member, "arcrole"),
+                    Axis = Text(member, "axis")
                 });
             }
         }
@@ -179,10 +182,8 @@ namespace WMM.Tapioca.Formula.Filters
             : base(element)
         {
             Aspects = element.Elements().Where(e => e.Name.LocalName == "aspect").Select(e => e.Value.Trim()).ToList();
-            XElement dimension = element.Elements().FirstOrDefault(e => e.Name.LocalName == "dimension");
-            XElement excludeDimension = element.Elements().FirstOrDefault(e => e.Name.LocalName == "excludeDimension");
-            Dimension = dimension == null ? null : dimension.Value.Trim();
-            ExcludeDimension = excludeDimension == null ? null : excludeDimension.Value.Trim();
+            Dimension = Text("dimension");
+            ExcludeDimension = Text("excludeDimension");
         }
 
         public List<string> Aspects { get; private set; }
