@@ -107,6 +107,14 @@ namespace WMM.Tapioca
             return locator == null ? null : GetConceptByID(locator.HrefResourceId);
         }
 
+        /// <summary>
+        /// The concept of the locator with the label in the arc's extended link, or null.
+        /// </summary>
+        internal Concept GetConcept(Arc arc, string label)
+        {
+            return GetConcept(GetLocator(arc.ExtendedLinkParent.Locators, label));
+        }
+
         internal XbrlDocument GetDocument(Uri uri)
         {
             XbrlDocument document;

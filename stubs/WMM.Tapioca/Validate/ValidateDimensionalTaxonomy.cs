@@ -27,8 +27,8 @@ namespace WMM.Tapioca.Validate
                 }
                 foreach (Arc arc in network.NetworkRelationships)
                 {
-                    Concept from = dts.GetConcept(dts.GetLocator(arc.ExtendedLinkParent.Locators, arc.FromId));
-                    Concept to = dts.GetConcept(dts.GetLocator(arc.ExtendedLinkParent.Locators, arc.ToId));
+                    Concept from = dts.GetConcept(arc, arc.FromId);
+                    Concept to = dts.GetConcept(arc, arc.ToId);
                     string text = "Arc " + arc.FromId + " -> " + arc.ToId + " (" + arcrole + ")";
                     if (hasHypercube)
                     {

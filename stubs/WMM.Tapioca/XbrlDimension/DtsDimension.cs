@@ -32,8 +32,8 @@ namespace WMM.Tapioca.XbrlDimension
                 {
                     foreach (Arc arc in network.NetworkRelationships)
                     {
-                        Concept from = dts.GetConcept(dts.GetLocator(arc.ExtendedLinkParent.Locators, arc.FromId));
-                        Concept to = dts.GetConcept(dts.GetLocator(arc.ExtendedLinkParent.Locators, arc.ToId));
+                        Concept from = dts.GetConcept(arc, arc.FromId);
+                        Concept to = dts.GetConcept(arc, arc.ToId);
                         if (from != null && to != null)
                         {
                             relationships.Add(new Relationship(arc, network.TupleNG.Item2, network.TupleNG.Item4.Substring(DimensionArcrole.Length), from, to));
