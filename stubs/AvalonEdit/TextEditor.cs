@@ -7,6 +7,7 @@ using System.IO;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using ICSharpCode.AvalonEdit.Document;
 using ICSharpCode.AvalonEdit.Editing;
 using ICSharpCode.AvalonEdit.Highlighting;
@@ -28,6 +29,8 @@ namespace ICSharpCode.AvalonEdit
             textBox.AcceptsTab = true;
             textBox.BorderThickness = new Thickness(0);
             textBox.IsInactiveSelectionHighlightEnabled = true;
+            // The editor's menu, not the TextBox's own Cut/Copy/Paste, opens over the text.
+            textBox.SetBinding(ContextMenuProperty, new Binding("ContextMenu") { Source = this });
             textBox.TextChanged += (sender, e) =>
             {
                 UpdateLineNumbers();
