@@ -442,7 +442,7 @@ namespace TapiocaWpf.Views
             treeViewDts.ContextMenu = cm;
             
             // Determine the rootNode File    
-            TreeViewItem documentNode = new TreeViewItem(){Header = xbrlDoc.FileName};
+            TreeViewItem documentNode = new TreeViewItem(){Header = xbrlDoc.FileName, Tag = xbrlDoc.PathFile};
             treeViewDts.Items.Add(documentNode);
 
             foreach (TaxonomySchema schema in xbrlDoc.Dts.TaxonomySchemas)
@@ -860,6 +860,7 @@ namespace TapiocaWpf.Views
                         tabControlLinkbases.Items.Add(tabPresentation);
 
                         tvPresentation.ContextMenu = cm;                                              
+                        tvPresentation.PreviewMouseRightButtonDown += new MouseButtonEventHandler(treeView_MouseRightButtonDown);
                     }
                 }
                 else if (ng.TupleNG.Item1.Equals("definitionLink"))
@@ -879,6 +880,7 @@ namespace TapiocaWpf.Views
                         tabDefinition.Content = tvDefinition;
                         tabControlLinkbases.Items.Add(tabDefinition);
                         tvDefinition.ContextMenu = cm;
+                        tvDefinition.PreviewMouseRightButtonDown += new MouseButtonEventHandler(treeView_MouseRightButtonDown);
                     }
                     
                 }
@@ -899,6 +901,7 @@ namespace TapiocaWpf.Views
                         tabCalculation.Content = tvCalculation;
                         tabControlLinkbases.Items.Add(tabCalculation);
                         tvCalculation.ContextMenu = cm;
+                        tvCalculation.PreviewMouseRightButtonDown += new MouseButtonEventHandler(treeView_MouseRightButtonDown);
                     }
                 }
                 else if (!ng.TupleNG.Item1.Equals("labelLink") && !ng.TupleNG.Item1.Equals("referenceLink"))
@@ -920,6 +923,7 @@ namespace TapiocaWpf.Views
                         // recover the linkbase type.
                         tvGeneric.Name = "tv" + ng.TupleNG.Item1.Replace("Link", "");
                         tvGeneric.ContextMenu = cm;                       
+                        tvGeneric.PreviewMouseRightButtonDown += new MouseButtonEventHandler(treeView_MouseRightButtonDown);
 
                         tabGeneric.Content = tvGeneric;
                         tabControlLinkbases.Items.Add(tabGeneric);                        
@@ -1128,6 +1132,7 @@ namespace TapiocaWpf.Views
             ContextMenu cm = this.FindResource("contextMenu") as ContextMenu;        
             // Set the ContextMenu property of the TreeView
             tvFormula.ContextMenu = cm;
+            tvFormula.PreviewMouseRightButtonDown += new MouseButtonEventHandler(treeView_MouseRightButtonDown);
 
             // Assertion sets are added first, each with its own assertions nested beneath it. The
             // top-level value, existence and consistency assertions and the formulas follow at the
@@ -1339,6 +1344,7 @@ namespace TapiocaWpf.Views
         
             // Set the ContextMenu property of the TreeView
             tvDimension.ContextMenu = cm;            
+            tvDimension.PreviewMouseRightButtonDown += new MouseButtonEventHandler(treeView_MouseRightButtonDown);
 
             foreach (DimensionalRelationshipSet drs in xbrlDoc.Dts.DtsDimension.DimensionalRelationshipSets)
             {               
@@ -1682,7 +1688,7 @@ namespace TapiocaWpf.Views
             ButtonValidateDTS.IsEnabled = false;
             ButtonCalculation.IsEnabled = false;
             ButtonFormula.IsEnabled = false;
-            ButtonClose.IsEnabled = true;
+            ButtonClose.IsEnabled = false;
 
             ClearViews();
         }
@@ -1700,9 +1706,13 @@ namespace TapiocaWpf.Views
                 element = VisualTreeHelper.GetParent(element) as UIElement;
             }
 
+            // Below the last node there is no item: the selection stays as it is.
             treeViewItem = element as TreeViewItem;
-            treeViewItem.IsSelected = true;
-            treeViewItem.Focus();
+            if (treeViewItem != null)
+            {
+                treeViewItem.IsSelected = true;
+                treeViewItem.Focus();
+            }
         }
 
         private void GenerateGraphDiagram(string linkbase, TreeViewItem selected)
@@ -1942,9 +1952,15 @@ namespace TapiocaWpf.Views
 
                     string linkbaseType = selected.Header.ToString().Replace(" - linkbase", "");
                     
-                    // Tag holds the local path or URL of the node's document, which the browser
-                    // opens directly.
-                    webBrowserMsg.Navigate(selected.Tag.ToString());
+                    // Tag holds the local path or URL of the node's document. A roleRef, arcroleRef
+                    // or xsi:schemaLocation href may be relative: it is resolved against the
+                    // linkbase above it.
+                    Uri address;
+                    if (!Uri.TryCreate(selected.Tag.ToString(), UriKind.Absolute, out address))
+                    {
+                        address = new Uri(new Uri(((TreeViewItem)selected.Parent).Tag.ToString()), selected.Tag.ToString());
+                    }
+                    webBrowserMsg.Navigate(address);
 
                 tabControlMessages.SelectedItem = tabItemWebBrowser;
                 webBrowserMsg.Focus();
