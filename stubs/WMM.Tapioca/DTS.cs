@@ -234,7 +234,7 @@ namespace WMM.Tapioca
             Uri uri = new Uri(xmlSchema.SourceUri);
             if (!documents.ContainsKey(uri.AbsoluteUri))
             {
-                RegisterSchema(new TaxonomySchema(new XbrlDocument(parent, uri.AbsoluteUri, string.Empty, string.Empty, resolver), resolver), xmlSchema);
+                RegisterSchema(new TaxonomySchema(new XbrlDocument(parent, uri.AbsoluteUri, string.Empty, string.Empty, resolver)), xmlSchema);
             }
         }
 
@@ -249,9 +249,10 @@ namespace WMM.Tapioca
             Controller.Instance.SetStatus("Loading schema " + schema.FileName);
             foreach (XmlSchemaExternal external in xmlSchema.Includes)
             {
+                // A schema reached by import has no parent: ParentDocument names a reference.
                 if (external.Schema != null && external.Schema.SourceUri != null)
                 {
-                    AddSchema(schema, external.Schema);
+                    AddSchema(null, external.Schema);
                 }
             }
             XNamespace link = XbrlDocument.LinkNamespace;

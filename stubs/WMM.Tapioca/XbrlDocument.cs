@@ -27,6 +27,10 @@ namespace WMM.Tapioca
         /// </summary>
         public string PathFile { get; private set; }
 
+        /// <summary>
+        /// The document whose reference (schemaRef, linkbaseRef, roleRef, arcroleRef, loc,
+        /// xsi:schemaLocation) named this one; null for the entry and for a schema reached by import.
+        /// </summary>
         public XbrlDocument ParentDocument { get; private set; }
 
         /// <summary>

@@ -1,8 +1,10 @@
 using System.IO;
+using System.Linq;
 using System.Xml;
 using TapiocaWpf.Model;
 using WMM.Tapioca;
 using WMM.Tapioca.Instance;
+using WMM.Tapioca.Taxonomy;
 using WMM.Tapioca.Utilities;
 using Xunit;
 
@@ -105,6 +107,20 @@ namespace TapiocaWpf.Tests
             Assert.Contains("\"eg.xsd\" -> \"eg-formula.xml\"", dot);
             Assert.Contains("\"eg.xsd\" -> \"xbrldt-2005.xsd\" [fontsize=8 fontcolor = grey55 fontname=Verdana,label=\"imports\"]", dot);
             Assert.Contains("\"xbrldt-2005.xsd\" -> \"xbrl-instance-2003-12-31.xsd\"", dot);
+        }
+
+        [Fact]
+        public void DtsGraphOfASchemaDrawsItsImportsOnlyAsImports()
+        {
+            XmlCachingResolver resolver = new XmlCachingResolver(true);
+            TaxonomySchema schema = new TaxonomySchema(new XbrlDocument(null, TestTaxonomy.Data("eg.xsd"), string.Empty, string.Empty, resolver), resolver);
+            DiagramGraphs.CreateDTSDotFile(schema);
+            string dot = File.ReadAllText(TestTaxonomy.TapiocaFile("DTSGraph.dot"));
+
+            Assert.Contains("\"eg.xsd\" -> \"xbrldt-2005.xsd\" [fontsize=8 fontcolor = grey55 fontname=Verdana,label=\"imports\"]", dot);
+            Assert.Contains("\"eg.xsd\" -> \"eg-def.xml\" [fontsize=8 fontcolor = grey55 fontname=Verdana,label=\"linkbaseRef\"]", dot);
+            Assert.DoesNotContain("schemaRef", dot);
+            Assert.All(schema.Dts.TaxonomySchemas.Where(s => s != schema), s => Assert.True(s.ParentDocument == null && s.Dts == null));
         }
 
         [Fact]

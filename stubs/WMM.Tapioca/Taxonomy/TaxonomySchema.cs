@@ -10,12 +10,17 @@ namespace WMM.Tapioca.Taxonomy
     public class TaxonomySchema : XbrlDocument
     {
         public TaxonomySchema(XbrlDocument document, XmlCachingResolver resolver)
+            : this(document)
+        {
+            Dts = new DTS(this, resolver);
+        }
+
+        /// <summary>
+        /// A schema that a DTS discovers: it builds no DTS of its own.
+        /// </summary>
+        internal TaxonomySchema(XbrlDocument document)
             : base(document)
         {
-            if (ParentDocument == null)
-            {
-                Dts = new DTS(this, resolver);
-            }
         }
 
         /// <summary>
