@@ -79,7 +79,7 @@ namespace TapiocaWpf.Model
 						// arcroles, and each gets its own box.
 						content.AppendLine("subgraph \"cluster_" + k + "\" {");
 						content.AppendLine("\tlabel = \"linkrole:" + networkGraph.TupleNG.Item2 + "  arcrole:" + networkGraph.TupleNG.Item4 + "\";");
-						content.AppendLine("\tstyle=\"filled;\"");
+						content.AppendLine("\tstyle=filled;");
 						content.AppendLine("\tcolor=gray;");
 						foreach (Arc arc in networkGraph.NetworkRelationships)
 						{
@@ -374,7 +374,7 @@ namespace TapiocaWpf.Model
         }
 
         /// <summary>
-        /// Cluster counter for existence and consistency assertions. Being static, it keeps
+        /// Cluster counter for value, existence and consistency assertions. Being static, it keeps
         /// increasing across calls and files and is never reset.
         /// </summary>
         private static int k = 1;
@@ -457,24 +457,22 @@ namespace TapiocaWpf.Model
         /// </summary>
         private static void CreateValueAssertion(List<ValueAssertion> valueAssertions, string assertionId, XbrlDocument xbrlDoc, string fontColor, StringBuilder content)
         {
-            // Local cluster numbering, separate from the static counter. It advances once per
-            // assertion and once more on a match.
-            int i = 0;
             foreach (ValueAssertion valueAssertion in valueAssertions)
             {
-                i++;
                 string id = "valueAssertion " + (valueAssertion.Id != null ? valueAssertion.Id : valueAssertion.Label);
                 if (id == assertionId)
                 {
                     string roleUri = valueAssertion.Role;
-                    content.AppendLine("subgraph cluster_" + i + " {");
+                    // Uses the shared static counter, so no other assertion's cluster in the file
+                    // has the same name.
+                    content.AppendLine("subgraph cluster_" + k + " {");
                     content.AppendLine("\tlabel = \"" + assertionId + "\";");
-                    i++;
+                    k++;
 
                     content.AppendLine("\t\"" + assertionId + "\" [shape=box, style = filled, fillcolor = aquamarine, label=\"ValueAssertion" +
                         "\naspectModel=" + valueAssertion.AspectModel + "  implicitFiltering=" + valueAssertion.ImplicitFiltering + "\ntest=" + valueAssertion.Test + "\"];");
 
-                    DrawGroupFilters(fontColor, content, valueAssertion);
+                    DrawGroupFilters(fontColor, content, valueAssertion, assertionId);
 
                     foreach (FactVariable factVariable in valueAssertion.FactVariables)
                     {
@@ -543,22 +541,24 @@ namespace TapiocaWpf.Model
         }
 
         /// <summary>
-        /// With isAssertionSet true, every assertion is drawn. Otherwise, only the one whose
-        /// prefixed Id (or Label) equals assertionId is drawn.
+        /// With isAssertionSet true, every assertion is drawn, each under its own prefixed Id (or
+        /// Label). Otherwise, only the one whose prefixed Id (or Label) equals assertionId is drawn.
         /// </summary>
         private static void CreateExistenceAssertion(List<ExistenceAssertion> existenceAssertions, bool isAssertionSet, string assertionId, XbrlDocument xbrlDoc, string fontColor, StringBuilder content)
         {
             foreach (ExistenceAssertion existenceAssertion in existenceAssertions)
             {
-                if (!isAssertionSet)
+                // The id is built exactly as the tree builds it: "existenceAssertion " plus Id, or
+                // Label when Id is null.
+                string id = "existenceAssertion " + (existenceAssertion.Id != null ? existenceAssertion.Id : existenceAssertion.Label);
+                if (isAssertionSet)
                 {
-                    // The id is built exactly as the tree builds it: "existenceAssertion " plus
-                    // Id, or Label when Id is null.
-                    string id = "existenceAssertion " + (existenceAssertion.Id != null ? existenceAssertion.Id : existenceAssertion.Label);
-                    if (id != assertionId)
-                    {
-                        continue;
-                    }
+                    // Each assertion of a set gets its own node ids and cluster label.
+                    assertionId = id;
+                }
+                else if (id != assertionId)
+                {
+                    continue;
                 }
                 string roleUri = existenceAssertion.Role;
                 // Uses the shared static counter so these clusters are numbered apart from earlier
@@ -570,7 +570,7 @@ namespace TapiocaWpf.Model
                 content.AppendLine("\t\"" + assertionId + "\" [shape=box, style = filled, fillcolor = aquamarine, label=\"ExistenceAssertion" +
                         "\naspectModel=" + existenceAssertion.AspectModel + "  implicitFiltering=" + existenceAssertion.ImplicitFiltering + "\ntest=" + existenceAssertion.Test + "\"];");
 
-                DrawGroupFilters(fontColor, content, existenceAssertion);
+                DrawGroupFilters(fontColor, content, existenceAssertion, assertionId);
 
                 foreach (FactVariable factVariable in existenceAssertion.FactVariables)
                 {
@@ -659,7 +659,7 @@ namespace TapiocaWpf.Model
                             "\naspectModel=" + formulaBase.AspectModel + "  implicitFiltering=" + formulaBase.ImplicitFiltering +
                             "\n  value=" + formulaBase.Value + "  source=" + formulaBase.Source + "\"];");
                         content.AppendLine("\t\"" + assertionId + "\" -> \"" + formulaBase.Label + assertionId + "\" [fontsize=8 fontcolor = " + fontColor + " fontname=Verdana,label=\"consistency-assertion-formula\"];");
-                        DrawGroupFilters(fontColor, content, formulaBase);
+                        DrawGroupFilters(fontColor, content, formulaBase, formulaBase.Label + assertionId);
 
                         foreach (FactVariable factVariable in formulaBase.FactVariables)
                         {
@@ -737,7 +737,7 @@ namespace TapiocaWpf.Model
                 content.AppendLine("\t\"" + formulaXBRL.Label + "\" [shape=box, style = filled, fillcolor = plum, label=\"Formula: " + formulaXBRL.Label +
                     "\naspectModel=" + formulaXBRL.AspectModel + "  implicitFiltering=" + formulaXBRL.ImplicitFiltering +
                     "\n  value=" + formulaXBRL.Value + "  source=" + formulaXBRL.Source + "\"];");
-                DrawGroupFilters(fontColor, content, formulaXBRL);
+                DrawGroupFilters(fontColor, content, formulaXBRL, formulaXBRL.Label);
                 foreach (FactVariable factVariable in formulaXBRL.FactVariables)
                 {
                     foreach (VariableSet formulaResource in formulaXBRL.VariableSetArcs)
@@ -787,11 +787,11 @@ namespace TapiocaWpf.Model
         }
 
 		/// <summary>
-		/// Draws group filters attached directly to a variable set. Node ids are the resource name
-		/// plus the set's label, so two group filters of the same kind on one set merge into one
-		/// node.
+		/// Draws group filters attached directly to a variable set, with edges from nodeId, the
+		/// set's own node. Node ids are the resource name plus the set's label, so two group
+		/// filters of the same kind on one set merge into one node.
 		/// </summary>
-		private static void DrawGroupFilters(string fontColor, StringBuilder content, VariableSet formula)
+		private static void DrawGroupFilters(string fontColor, StringBuilder content, VariableSet formula, string nodeId)
 		{
 			foreach (Filter filter in formula.GroupFilters)
 			{
@@ -802,13 +802,13 @@ namespace TapiocaWpf.Model
 					GeneralFilter generalFilter = filter as GeneralFilter;
 
 					content.AppendLine("\t\"" + filter.ResourceName + formula.Label + "\" [shape=box, style = filled, fillcolor = white, label=\"Filter\n" + filter.ResourceName + "\ntest="+ generalFilter.Test + "\"];");
-					content.AppendLine("\t\"" + formula.Label + "\" -> \"" + filter.ResourceName + formula.Label + "\" [fontsize=8 fontcolor = " + fontColor + " fontname=Verdana,label=\"variable-filter" +
+					content.AppendLine("\t\"" + nodeId + "\" -> \"" + filter.ResourceName + formula.Label + "\" [fontsize=8 fontcolor = " + fontColor + " fontname=Verdana,label=\"variable-filter" +
 						"\ncomplement=" + filter.Complement + "\"];");
 				}
 				else
 				{
 					content.AppendLine("\t\"" + filter.ResourceName + formula.Label + "\" [shape=box, style = filled, fillcolor = white, label=\"Filter\n" + filter.ResourceName + "\"];");
-					content.AppendLine("\t\"" + formula.Label + "\" -> \"" + filter.ResourceName + formula.Label + "\" [fontsize=8 fontcolor = " + fontColor + " fontname=Verdana,label=\"variable-filter" +
+					content.AppendLine("\t\"" + nodeId + "\" -> \"" + filter.ResourceName + formula.Label + "\" [fontsize=8 fontcolor = " + fontColor + " fontname=Verdana,label=\"variable-filter" +
 						"\ncomplement=" + filter.Complement + "\"];");
 				}
 			}

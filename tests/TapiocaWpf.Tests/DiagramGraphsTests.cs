@@ -94,6 +94,9 @@ namespace TapiocaWpf.Tests
             Assert.Contains("\"" + id + "v_equityconceptNamef_Equity\" -> \"" + id + "eg:Equity\"", dot);
             Assert.Contains("Message Unsatisfied\nm_unbalancedAssets differ from liabilities and equity", dot);
             Assert.Contains("\"as_balance\" -> \"va_balance\" [fontsize=8 fontcolor = cornflowerblue fontname=Verdana,label=\"assertion-set\"]", dot);
+            // The set's two existence assertions are drawn each under its own id.
+            Assert.Contains("\"existenceAssertion ea_liabilities\" -> \"existenceAssertion ea_liabilitiesv_liabilities\"", dot);
+            Assert.DoesNotContain("\"" + id + "\" [shape=box, style = filled, fillcolor = aquamarine, label=\"ExistenceAssertion", dot);
         }
 
         [Fact]
