@@ -3,6 +3,7 @@ namespace TapiocaWpf.Rendering
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.Data;
+    using System.Globalization;
     using System.IO;
     using System.Linq;
     using System.Windows;
@@ -142,7 +143,12 @@ namespace TapiocaWpf.Rendering
         /// </summary>
         private void backgroundWorkerRendering_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            BuildHypercube();
+            // A failed download or parse leaves the documents unloaded, so its message is shown
+            // instead of a table.
+            if (e.Error != null)
+                MessageBox.Show(e.Error.Message);
+            else
+                BuildHypercube();
             Mouse.OverrideCursor = null;
         }
 
@@ -157,10 +163,12 @@ namespace TapiocaWpf.Rendering
 
             XmlReaderSettings settings = new XmlReaderSettings();
             settings.XmlResolver = resolver;
-            XmlReader reader = XmlReader.Create(_fileModelStructure, settings);
-            // SetBaseUri and SetLineInfo keep the source location on each element, so errors can
-            // be traced back to the downloaded document.
-            _xModelStructure = XDocument.Load(reader, LoadOptions.SetBaseUri | LoadOptions.SetLineInfo);
+            using (XmlReader reader = XmlReader.Create(_fileModelStructure, settings))
+            {
+                // SetBaseUri and SetLineInfo keep the source location on each element, so errors
+                // can be traced back to the downloaded document.
+                _xModelStructure = XDocument.Load(reader, LoadOptions.SetBaseUri | LoadOptions.SetLineInfo);
+            }
 
             foreach (XElement network in _xModelStructure.Root.Elements())
             {
@@ -185,8 +193,10 @@ namespace TapiocaWpf.Rendering
 
             XmlReaderSettings settings = new XmlReaderSettings();
             settings.XmlResolver = resolver;
-            XmlReader reader = XmlReader.Create(_fileFactTable, settings);
-            _xFactTable = XDocument.Load(reader, LoadOptions.SetBaseUri | LoadOptions.SetLineInfo);
+            using (XmlReader reader = XmlReader.Create(_fileFactTable, settings))
+            {
+                _xFactTable = XDocument.Load(reader, LoadOptions.SetBaseUri | LoadOptions.SetLineInfo);
+            }
         }
 
         #endregion
@@ -316,6 +326,7 @@ namespace TapiocaWpf.Rendering
             {
                 slidersParagraphs.Inlines.Clear();
                 table1.RowGroups.Clear();
+                table1.Columns.Clear();
             }));
 
         }
@@ -340,7 +351,9 @@ namespace TapiocaWpf.Rendering
                 {
                     if (_arraySlicers[i] != "xbrl:Period")
                     {
-                        _arrayColumns.Add("xbrl:Period");
+                        // One Period column, however many other slicers are walked.
+                        if (!_arrayColumns.Contains("xbrl:Period"))
+                            _arrayColumns.Add("xbrl:Period");
                     }
                     else
                     {
@@ -360,7 +373,8 @@ namespace TapiocaWpf.Rendering
                 {
                     if (_arraySlicers[i] != "xbrl:Concept")
                     {
-                        _arrayRows.Add("xbrl:Concept");
+                        if (!_arrayRows.Contains("xbrl:Concept"))
+                            _arrayRows.Add("xbrl:Concept");
                     }
                     else
                     {
@@ -765,12 +779,12 @@ namespace TapiocaWpf.Rendering
                 {
                     string factValue = GetValueFact(conceptName, instantPeriods.ElementAt(j).Key, _instance.Facts);
                      double numberValue;
-                        // TryParse uses the current culture. Missing (null) or non-numeric values
-                        // leave an empty cell instead of throwing.
-                        bool isNumber = double.TryParse(factValue, out numberValue);
+                        // Fact values are read in the invariant culture, as XBRL writes them. Missing
+                        // (null) or non-numeric values leave an empty cell instead of throwing.
+                        bool isNumber = double.TryParse(factValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out numberValue);
                             if (isNumber)
                             {
-                                double z = Convert.ToDouble(factValue);
+                                double z = numberValue;
                                 // "#,##0" rounds to whole numbers with group separators, for
                                 // example 1234567.8 becomes "1,234,568".
                                 TableCell cell = new TableCell(new Paragraph(new Run(string.Format("{0:#,##0}", z))));
@@ -819,8 +833,10 @@ namespace TapiocaWpf.Rendering
 
                     for (int j = 0; j < instantPeriods.Count; j++)
                     {
-                        double z = Convert.ToDouble(GetValueFact(conceptName, instantPeriods.ElementAt(j).Key, _instance.Facts));
-                        string fw = string.Format("{0:#,##0}", z);
+                        // As on the top rows, a missing or non-numeric value leaves the cell empty.
+                        double z;
+                        bool isNumber = double.TryParse(GetValueFact(conceptName, instantPeriods.ElementAt(j).Key, _instance.Facts), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out z);
+                        string fw = isNumber ? string.Format("{0:#,##0}", z) : "";
                         TableCell cell = new TableCell(new Paragraph(new Run(fw))); ;
                         cell.BorderBrush = new SolidColorBrush(Colors.Black);
                         cell.BorderThickness = new Thickness(0, .5, .5, .5);
