@@ -32,8 +32,7 @@ namespace TapiocaWpf.Views
             for (var i = 0; i < cbThreshold.Items.Count; ++i)
             {
                 // The match ignores case, so "debug" in the file still selects DEBUG. If nothing
-                // matches, no item is selected, and OK then writes the combo box text, which is
-                // empty, back to the file.
+                // matches, no item is selected, and OK then leaves the level in the file as it is.
                 if ((cbThreshold.Items[i] as ComboBoxItem).Content.ToString().ToLower() == XEle.Attribute("value").Value.ToLower())
                 {
                     cbThreshold.SelectedIndex = i;
@@ -58,7 +57,8 @@ namespace TapiocaWpf.Views
         {
             DialogResult = true;
 
-            SetLogLevel(cbThreshold.Text);
+            if (cbThreshold.SelectedIndex >= 0)
+                SetLogLevel(cbThreshold.Text);
             
             Close();
         }

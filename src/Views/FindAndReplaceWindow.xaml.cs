@@ -48,7 +48,8 @@ namespace TapiocaWpf.Views
 
             string text = textEditor.Text;
             int num = text.IndexOf(findTxt);
-            if (num < 0)
+            // An empty search text matches at 0, so it would insert the replacement there.
+            if (string.IsNullOrEmpty(findTxt) || num < 0)
                 return;
 
             var area = textEditor.TextArea;

@@ -94,10 +94,13 @@ namespace TapiocaWpf.Views
 
             // Add hot keys    
             AddHotKeys();
-            // Default values
-            userSettings.LayoutEngine = "dot";
-            userSettings.FileType = "png";
-            userSettings.Save();
+            // Default values, until the user chooses an engine and a file type in Settings
+            if (userSettings.LayoutEngine.Length == 0)
+            {
+                userSettings.LayoutEngine = "dot";
+                userSettings.FileType = "png";
+                userSettings.Save();
+            }
         }
 
         #region "Initializations"
@@ -290,10 +293,12 @@ namespace TapiocaWpf.Views
 
         /// <summary>
         /// This runs on a thread-pool thread. Controls are touched only through the Dispatcher, and
-        /// every exception is caught here so that RunWorkerCompleted always runs.
+        /// every exception is caught here so that RunWorkerCompleted always runs. The document
+        /// before is let go first, so a load that fails leaves none.
         /// </summary>
         private void backgroundWorkerOpenFile_DoWork(object sender, DoWorkEventArgs e)
         {
+            xbrlDoc = null;
             try
             {
                 XbrlDocument doc = new XbrlDocument(null,fileName, string.Empty, string.Empty, resolver);
@@ -364,11 +369,16 @@ namespace TapiocaWpf.Views
 
         private void backgroundWorkerOpenFile_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // xbrlDoc stays null when the first load failed, because DoWork swallowed the
-            // exception. Without this return, the view building below would fail on a null
-            // document.
+            // xbrlDoc stays null when the load failed, because DoWork swallowed the exception.
+            // Without this return, the view building below would fail on a null document; what
+            // acts on a document is turned off, as the document before is gone.
             if (xbrlDoc == null)
             {
+                ButtonValidateDTS.IsEnabled = false;
+                ButtonCalculation.IsEnabled = false;
+                ButtonFormula.IsEnabled = false;
+                ButtonClose.IsEnabled = false;
+                renderingMenuItem.IsEnabled = false;
                 return;
             }
             Title = "Tapioca - " + xbrlDoc.FileName;
@@ -907,8 +917,9 @@ namespace TapiocaWpf.Views
                 else if (!ng.TupleNG.Item1.Equals("labelLink") && !ng.TupleNG.Item1.Equals("referenceLink"))
                 {
                     // Generic tabs are not created when the set contains a formula linkbase. In
-                    // that case the formula tree built later takes their place.
-                    if (!IsFormulaLinkbase())
+                    // that case the formula tree built later takes their place. Networks of one
+                    // link type share one tab.
+                    if (!IsFormulaLinkbase() && !tabControlLinkbases.Items.OfType<TabItem>().Any(t => ng.TupleNG.Item1.Equals(t.Header)))
                     {
                         TabItem tabGeneric = new TabItem
                         {
@@ -1035,7 +1046,8 @@ namespace TapiocaWpf.Views
                 else if (!ng.TupleNG.Item1.Equals("labelLink") && !ng.TupleNG.Item1.Equals("referenceLink") && !ng.TupleNG.Item1.Equals("link"))
                 {                   
                     // Generic networks are keyed by Item2 directly, without looking up a role
-                    // definition.
+                    // definition, in the tree of the tab of their link type.
+                    tvGeneric = tabControlLinkbases.Items.OfType<TabItem>().First(t => ng.TupleNG.Item1.Equals(t.Header)).Content as TreeView;
                     TreeViewItem root = new TreeViewItem() { Header = ng.TupleNG.Item2 };
                     tvGeneric.Items.Add(root);
 
@@ -1761,7 +1773,7 @@ namespace TapiocaWpf.Views
                                                                               pathToDotFile, diagramFile));            
             FileInfo info = new FileInfo(diagramFile);            
             // If no image then generate image with sfdp engine 
-            if (info.Length == 0)
+            if (!info.Exists || info.Length == 0)
             {
                 ExecuteCommand(Environment.CurrentDirectory + "\\dot\\dot", string.Format("\"{0}\" -o \"{1}\" -Tpng -Ksfdp -Goverlap=prism",
                                                                                   pathToDotFile, diagramFile));                
