@@ -1791,7 +1791,7 @@ namespace TapiocaWpf.Views
 
         private static void ExecuteCommand(string command, string @params)
         {
-            Process pr = new Process();
+            using Process pr = new Process();
             // UseShellExecute is false so the executable path is started directly, and
             // CreateNoWindow hides the console window.
             pr.StartInfo = new ProcessStartInfo(command, @params) { CreateNoWindow = true, UseShellExecute = false };
