@@ -42,7 +42,7 @@ namespace TapiocaWpf.Rendering
         string _networkLabel;
         string _networkIdentifier;
         string _tableName;
-        XNamespace ns = (XNamespace)"";
+        XNamespace ns = "";
         List<string> _arrayAxis;
         List<string> _arraySlicers;
         List<string> _arrayRows;
@@ -345,9 +345,9 @@ namespace TapiocaWpf.Rendering
             // This only applies when there are more than two slicers and no column axis. The list
             // is walked from the end, and the walk stops at the first Period slicer, which is
             // removed from the slicers.
-            if (_qtySlicers > 2 & _qtyColumns == 0)
+            if (_qtySlicers > 2 && _qtyColumns == 0)
             {
-                for (int i = _arraySlicers.Count - 1; i >= 0; i += -1)
+                for (int i = _arraySlicers.Count - 1; i >= 0; i--)
                 {
                     if (_arraySlicers[i] != "xbrl:Period")
                     {
@@ -367,9 +367,9 @@ namespace TapiocaWpf.Rendering
 
             // Same rule for rows: with more than two slicers and no row axis, Concept is looked
             // for from the end of the slicer list.
-            if (_qtySlicers > 2 & _qtyRows == 0)
+            if (_qtySlicers > 2 && _qtyRows == 0)
             {
-                for (int i = _arraySlicers.Count - 1; i >= 0; i += -1)
+                for (int i = _arraySlicers.Count - 1; i >= 0; i--)
                 {
                     if (_arraySlicers[i] != "xbrl:Concept")
                     {
@@ -784,16 +784,15 @@ namespace TapiocaWpf.Rendering
                         bool isNumber = double.TryParse(factValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out numberValue);
                             if (isNumber)
                             {
-                                double z = numberValue;
                                 // "#,##0" rounds to whole numbers with group separators, for
                                 // example 1234567.8 becomes "1,234,568".
-                                TableCell cell = new TableCell(new Paragraph(new Run(string.Format("{0:#,##0}", z))));
+                                TableCell cell = new TableCell(new Paragraph(new Run(string.Format("{0:#,##0}", numberValue))));
                                 cell.BorderBrush = new SolidColorBrush(Colors.Black);
                                 cell.BorderThickness = new Thickness(0, .5, .5, .5);
                                 cell.TextAlignment = TextAlignment.Right;
                                 // Negative amounts get a red background with white text; zero and
                                 // positive values keep the default colors.
-                                if (z<0)
+                                if (numberValue<0)
                                 {
                                     cell.Background = new SolidColorBrush(Colors.Red);
                                     cell.Foreground = new SolidColorBrush(Colors.White);

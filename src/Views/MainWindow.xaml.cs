@@ -464,7 +464,7 @@ namespace TapiocaWpf.Views
                     if (schema.ParentDocument != null
                        && schema.ParentDocument == xbrlDoc)
                     {                     
-                       TreeViewItem schemaNode = new TreeViewItem(){ Header = ((XbrlDocument)(schema)).FileName, Foreground = Brushes.Black, Tag = ((XbrlDocument)(schema)).PathFile };
+                       TreeViewItem schemaNode = new TreeViewItem(){ Header = schema.FileName, Foreground = Brushes.Black, Tag = schema.PathFile };
 
                        documentNode.Items.Add(schemaNode);
                         
@@ -474,7 +474,7 @@ namespace TapiocaWpf.Views
                        {
                            if (linkbase.Schema != null && linkbase.Schema == schema.XmlSchema)
                            {
-                               TreeViewItem linkbaseNode = new TreeViewItem(){ Header = ((XbrlDocument)(linkbase)).FileName + " - linkbase", Foreground = Brushes.Black, Tag = ((XbrlDocument)(linkbase)).PathFile };                               
+                               TreeViewItem linkbaseNode = new TreeViewItem(){ Header = linkbase.FileName + " - linkbase", Foreground = Brushes.Black, Tag = linkbase.PathFile };                               
 
                                schemaNode.Items.Add(linkbaseNode);
                                linkbaseNode = GetSchemaFromLinkbase(linkbase, linkbaseNode);
@@ -487,13 +487,13 @@ namespace TapiocaWpf.Views
                 {
                     if (schema.ParentDocument == xbrlDoc)
                     {
-                        TreeViewItem schemaNode = new TreeViewItem() { Header = ((XbrlDocument)(schema)).FileName, Foreground = Brushes.Black, Tag = ((XbrlDocument)(schema)).PathFile };
+                        TreeViewItem schemaNode = new TreeViewItem() { Header = schema.FileName, Foreground = Brushes.Black, Tag = schema.PathFile };
                         documentNode.Items.Add(schemaNode);
                     }
 
                     // For a schema file, its own imports and linkbases are hung directly under the
                     // root node rather than under a separate schema node.
-                    if (((XbrlDocument)(schema)).FileName == xbrlDoc.FileName)
+                    if (schema.FileName == xbrlDoc.FileName)
                     {
                         documentNode = GetExternalSchema(schema.XmlSchema, documentNode);
                         
@@ -501,7 +501,7 @@ namespace TapiocaWpf.Views
                         {
                             if (linkbase.Schema != null && linkbase.Schema == ((TaxonomySchema)(xbrlDoc)).XmlSchema)
                             {
-                                TreeViewItem linkbaseNode = new TreeViewItem() { Header = ((XbrlDocument)(linkbase)).FileName + " - linkbase", Foreground = Brushes.Black, Tag = ((XbrlDocument)(linkbase)).PathFile };
+                                TreeViewItem linkbaseNode = new TreeViewItem() { Header = linkbase.FileName + " - linkbase", Foreground = Brushes.Black, Tag = linkbase.PathFile };
 
                                 documentNode.Items.Add(linkbaseNode);
                                 linkbaseNode = GetSchemaFromLinkbase(linkbase, linkbaseNode);
@@ -514,7 +514,7 @@ namespace TapiocaWpf.Views
                 {
                     if (schema.ParentDocument == xbrlDoc)
                     {
-                        TreeViewItem schemaNode = new TreeViewItem() { Header = ((XbrlDocument)(schema)).FileName, Foreground = Brushes.Black, Tag = ((XbrlDocument)(schema)).PathFile };
+                        TreeViewItem schemaNode = new TreeViewItem() { Header = schema.FileName, Foreground = Brushes.Black, Tag = schema.PathFile };
                         documentNode.Items.Add(schemaNode);
                     }
 
@@ -573,7 +573,7 @@ namespace TapiocaWpf.Views
             {
                 if (linkbase.Instance != null && linkbase.Instance == xbrlDoc)
                 {
-                    TreeViewItem linkbaseNode = new TreeViewItem(){ Header = ((XbrlDocument)(linkbase)).FileName + " - linkbase", Foreground = Brushes.Black, Tag = ((XbrlDocument)(linkbase)).PathFile};
+                    TreeViewItem linkbaseNode = new TreeViewItem(){ Header = linkbase.FileName + " - linkbase", Foreground = Brushes.Black, Tag = linkbase.PathFile};
                     instanceNode.Items.Add(linkbaseNode);
                     linkbaseNode = GetSchemaFromLinkbase(linkbase, linkbaseNode);
                 }
@@ -724,7 +724,7 @@ namespace TapiocaWpf.Views
         {
             foreach (TaxonomySchema schema in xbrlDoc.Dts.TaxonomySchemas)
             {
-                if (((XbrlDocument)(schema)).FileName == GetFileName(fileName))
+                if (schema.FileName == GetFileName(fileName))
                 {
                     return schema.XmlSchema;
                 }                
@@ -778,7 +778,7 @@ namespace TapiocaWpf.Views
                     {
                         if (linkbase.Schema != null && linkbase.Schema == externalSchema)
                         {
-                            TreeViewItem linkbaseNode = new TreeViewItem(){ Header = ((XbrlDocument)(linkbase)).FileName + " - linkbase", Foreground = Brushes.Black, Tag = ((XbrlDocument)(linkbase)).PathFile};
+                            TreeViewItem linkbaseNode = new TreeViewItem(){ Header = linkbase.FileName + " - linkbase", Foreground = Brushes.Black, Tag = linkbase.PathFile};
                             schemaNode2.Items.Add(linkbaseNode);
                             linkbaseNode = GetSchemaFromLinkbase(linkbase, linkbaseNode);
                         }
@@ -1030,12 +1030,12 @@ namespace TapiocaWpf.Views
                     // concepts beneath them, rather than as raw arcs.
                     foreach (Summation summation in ng.SummationConcepts)
                     {                        
-                        TreeViewItem itemNode = new TreeViewItem() { Header = ((Locator)summation.SummationLocator).Label };
+                        TreeViewItem itemNode = new TreeViewItem() { Header = summation.SummationLocator.Label };
                         graphTypenode.Items.Add(itemNode);
 
                         foreach (Locator locator in summation.ContributingLocators)
                         {
-                            TreeViewItem childItemNode = new TreeViewItem() { Header = ((Locator)locator).Label };                           
+                            TreeViewItem childItemNode = new TreeViewItem() { Header = locator.Label };                           
                             itemNode.Items.Add(childItemNode);
                         }
                     }
@@ -1707,8 +1707,6 @@ namespace TapiocaWpf.Views
 
         private void treeView_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
-            TreeViewItem treeViewItem = new TreeViewItem();
-
             // identify selected item.
             UIElement element = VisualTreeHelper.GetParent(e.OriginalSource as UIElement) as UIElement;
 
@@ -1719,7 +1717,7 @@ namespace TapiocaWpf.Views
             }
 
             // Below the last node there is no item: the selection stays as it is.
-            treeViewItem = element as TreeViewItem;
+            TreeViewItem treeViewItem = element as TreeViewItem;
             if (treeViewItem != null)
             {
                 treeViewItem.IsSelected = true;
@@ -1949,9 +1947,6 @@ namespace TapiocaWpf.Views
 
         private void treeViewDts_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            MouseButtonEventArgs arg = (MouseButtonEventArgs)e;
-            Point p = arg.GetPosition(this);
-            
             TreeViewItem selected = treeViewDts.SelectedItem as TreeViewItem;
                           
             if (selected != null)
