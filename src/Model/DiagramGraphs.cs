@@ -377,7 +377,7 @@ namespace TapiocaWpf.Model
         /// Cluster counter for value, existence and consistency assertions. Being static, it keeps
         /// increasing across calls and files and is never reset.
         /// </summary>
-        private static int k = 1;
+        private static int clusterCounter = 1;
 
         /// <summary>
         /// Builds the formula diagram for one tree node id of the form "&lt;kind&gt;Assertion
@@ -465,9 +465,9 @@ namespace TapiocaWpf.Model
                     string roleUri = valueAssertion.Role;
                     // Uses the shared static counter, so no other assertion's cluster in the file
                     // has the same name.
-                    content.AppendLine("subgraph cluster_" + k + " {");
+                    content.AppendLine("subgraph cluster_" + clusterCounter + " {");
                     content.AppendLine("\tlabel = \"" + assertionId + "\";");
-                    k++;
+                    clusterCounter++;
 
                     content.AppendLine("\t\"" + assertionId + "\" [shape=box, style = filled, fillcolor = aquamarine, label=\"ValueAssertion" +
                         "\naspectModel=" + valueAssertion.AspectModel + "  implicitFiltering=" + valueAssertion.ImplicitFiltering + "\ntest=" + valueAssertion.Test + "\"];");
@@ -563,9 +563,9 @@ namespace TapiocaWpf.Model
                 string roleUri = existenceAssertion.Role;
                 // Uses the shared static counter so these clusters are numbered apart from earlier
                 // calls.
-                content.AppendLine("subgraph cluster_" + k + " {");
+                content.AppendLine("subgraph cluster_" + clusterCounter + " {");
                 content.AppendLine("\tlabel = \"" + assertionId + "\";");
-                k++;
+                clusterCounter++;
 
                 content.AppendLine("\t\"" + assertionId + "\" [shape=box, style = filled, fillcolor = aquamarine, label=\"ExistenceAssertion" +
                         "\naspectModel=" + existenceAssertion.AspectModel + "  implicitFiltering=" + existenceAssertion.ImplicitFiltering + "\ntest=" + existenceAssertion.Test + "\"];");
@@ -644,9 +644,9 @@ namespace TapiocaWpf.Model
                 if (id == assertionId)
                 {
                     string roleUri = consistencyAssertion.Role;
-                    content.AppendLine("subgraph cluster_" + k + " {");
+                    content.AppendLine("subgraph cluster_" + clusterCounter + " {");
                     content.AppendLine("\tlabel = \"" + assertionId + "\";");
-                    k++;
+                    clusterCounter++;
                     content.AppendLine("\t\"" + assertionId + "\" [shape=box, style = filled, fillcolor = aquamarine, label=\"ConsistencyAssertion: " + assertionId + "\n" +
                         "proportionalAcceptanceRadius=" + consistencyAssertion.ProportionalAcceptanceRadius +
                         "\nabsoluteAcceptanceRadius=" + consistencyAssertion.AbsoluteAcceptanceRadius +
@@ -977,8 +977,8 @@ namespace TapiocaWpf.Model
                 }
                 else if (filter.ResourceName.Equals("conceptDataType"))
                 {
-                    var conceptRelationFilter = filter as ConceptDataTypeFilter;
-                    content.AppendLine("\t\"" + factVariable.Label + filter.ResourceName + filter.Label + "\" [shape=box, style = filled, fillcolor = white, label=\"Filter\n" + filter.ResourceName + "\nDataType=" + conceptRelationFilter.QName + "\"];");
+                    var conceptDataTypeFilter = filter as ConceptDataTypeFilter;
+                    content.AppendLine("\t\"" + factVariable.Label + filter.ResourceName + filter.Label + "\" [shape=box, style = filled, fillcolor = white, label=\"Filter\n" + filter.ResourceName + "\nDataType=" + conceptDataTypeFilter.QName + "\"];");
                     content.AppendLine("\t\"" + assertionId + factVariable.Label + "\" -> \"" + factVariable.Label + filter.ResourceName + filter.Label + "\" [fontsize=8 fontcolor = " + fontColor + " fontname=Verdana,label=\"variable-filter" +
                         "\ncomplement=" + filter.Complement + "\ncover=" + filter.Cover + "\"];");
                 }

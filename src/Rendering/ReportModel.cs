@@ -262,23 +262,23 @@ namespace TapiocaWpf.Rendering
             // BuildHypercube can run again after a network change, so the axis lists and the
             // rendered table are emptied before being refilled.
             ClearContent();
-            string masterMeasureMemberName = null;
-            string itemMemberMemberName = null;
+            string axisName = null;
+            string axisMember = null;
             foreach (var _factTableAxis in _factTableAxes.Elements())
             {
-                masterMeasureMemberName = _factTableAxis.Element("Name").Value;
-                itemMemberMemberName = _factTableAxis.Element("Member").Value;
-                _arrayAxis.Add(masterMeasureMemberName);
+                axisName = _factTableAxis.Element("Name").Value;
+                axisMember = _factTableAxis.Element("Member").Value;
+                _arrayAxis.Add(axisName);
 
-                var _facTableAxisNameElements = _factTableNetwork.Descendants(ns + "Name").Where(d => d.Value == masterMeasureMemberName);
+                var _factTableAxisNameElements = _factTableNetwork.Descendants(ns + "Name").Where(d => d.Value == axisName);
                 int _counterFacts = 0;
-                foreach (XElement _factTableAxisNameElement in _facTableAxisNameElements)
+                foreach (XElement _factTableAxisNameElement in _factTableAxisNameElements)
                 {
                     // This reads the element that directly follows each Name, which is expected to
                     // be its Member. A fact counts only when that member equals the member of the
                     // axis entry under Axes.
                     string _factAfterMeasure = _factTableAxisNameElement.ElementsAfterSelf().FirstOrDefault().Value;
-                    if (itemMemberMemberName == _factAfterMeasure)
+                    if (axisMember == _factAfterMeasure)
                     {
                         _counterFacts++;
                     }
@@ -288,26 +288,26 @@ namespace TapiocaWpf.Rendering
                 // entity axis is shown once above the table instead of as a column. Period and
                 // Concept are never made slicers, so they always stay available as columns and
                 // rows.
-                if (_counterFacts == numberMeasuresAxesConcepts && masterMeasureMemberName != "xbrl:Period" && masterMeasureMemberName != "xbrl:Concept")
+                if (_counterFacts == numberMeasuresAxesConcepts && axisName != "xbrl:Period" && axisName != "xbrl:Concept")
                 {
-                    _arraySlicers.Add(masterMeasureMemberName);
+                    _arraySlicers.Add(axisName);
                     // Slicers are taken out of _arrayAxis, so that list ends up holding only the
                     // axes that vary across facts.
-                    _arrayAxis.Remove(masterMeasureMemberName);
+                    _arrayAxis.Remove(axisName);
                 }
                 else
-                    switch (masterMeasureMemberName)
+                    switch (axisName)
                     {
                         // Concept always goes to rows and Period always to columns; any other
                         // varying axis is also placed with the rows.
                         case "xbrl:Concept":
-                            _arrayRows.Add(masterMeasureMemberName);
+                            _arrayRows.Add(axisName);
                             break;
                         case "xbrl:Period":
-                            _arrayColumns.Add(masterMeasureMemberName);
+                            _arrayColumns.Add(axisName);
                             break;
                         default:
-                            _arrayRows.Add(masterMeasureMemberName);
+                            _arrayRows.Add(axisName);
                             break;
                     }
             }
@@ -733,11 +733,11 @@ namespace TapiocaWpf.Rendering
             TextBlock tableLabel = new TextBlock();
             tableLabel.Text = _itemTable.Attribute("label").Value;
             tableLabel.VerticalAlignment = VerticalAlignment.Bottom;
-            Grid LabelGrid = new Grid();
-            LabelGrid.Height = 33;
-            LabelGrid.Children.Add(tableLabel);
+            Grid labelGrid = new Grid();
+            labelGrid.Height = 33;
+            labelGrid.Children.Add(tableLabel);
             BlockUIContainer labelblockUI = new BlockUIContainer();
-            labelblockUI.Child = LabelGrid;
+            labelblockUI.Child = labelGrid;
             TableCell labelTableCell = new TableCell();
             labelTableCell.Blocks.Add(labelblockUI);
             labelTableCell.Background = new SolidColorBrush(Colors.AliceBlue);
@@ -857,10 +857,10 @@ namespace TapiocaWpf.Rendering
 
             private void LoadRowInformationChildNodes(XElement selectedNetwork)
             {
-                foreach (var item1 in selectedNetwork.Elements())
+                foreach (var item in selectedNetwork.Elements())
                 {
-                    var por1 = item1.Attribute("label").Value;
-                    var por2 = item1.Attribute("name").Value;
+                    var label = item.Attribute("label").Value;
+                    var name = item.Attribute("name").Value;
 
                 }
             }

@@ -28,12 +28,12 @@ namespace TapiocaWpf.Views
             // contain Root/log4net/root/level, or the chained Element calls throw
             // NullReferenceException.
             XDocument xDoc = XDocument.Load("Log4Net.config");
-            XElement XEle = xDoc.Root.Element("log4net").Element("root").Element("level");
+            XElement levelElement = xDoc.Root.Element("log4net").Element("root").Element("level");
             for (var i = 0; i < cbThreshold.Items.Count; ++i)
             {
                 // The match ignores case, so "debug" in the file still selects DEBUG. If nothing
                 // matches, no item is selected, and OK then leaves the level in the file as it is.
-                if ((cbThreshold.Items[i] as ComboBoxItem).Content.ToString().ToLower() == XEle.Attribute("value").Value.ToLower())
+                if ((cbThreshold.Items[i] as ComboBoxItem).Content.ToString().ToLower() == levelElement.Attribute("value").Value.ToLower())
                 {
                     cbThreshold.SelectedIndex = i;
                 }
@@ -46,9 +46,9 @@ namespace TapiocaWpf.Views
         private void SetLogLevel(string threshold)
         {
             XDocument xDoc = XDocument.Load("Log4Net.config");
-            XElement XEle = xDoc.Root.Element("log4net").Element("root").Element("level");
+            XElement levelElement = xDoc.Root.Element("log4net").Element("root").Element("level");
             // Writes the item's upper-case text as shown.
-            XEle.SetAttributeValue("value", threshold);
+            levelElement.SetAttributeValue("value", threshold);
             
             xDoc.Save("Log4Net.config"); 
         }

@@ -19,8 +19,8 @@ namespace TapiocaWpf.Views
         /// </summary>
         private void btnFindNext_Click(object sender, RoutedEventArgs e)
         {
-            MainWindow MainwindowInstance =(MainWindow)this.Owner;
-            ICSharpCode.AvalonEdit.TextEditor textEditor = MainwindowInstance.textEditor;
+            MainWindow mainWindow =(MainWindow)this.Owner;
+            ICSharpCode.AvalonEdit.TextEditor textEditor = mainWindow.textEditor;
 
             string findTxt = this.search.Text;
 
@@ -41,8 +41,8 @@ namespace TapiocaWpf.Views
 
         private void btnReplace_Click(object sender, RoutedEventArgs e)
         {
-            MainWindow MainwindowInstance = (MainWindow)this.Owner;
-            ICSharpCode.AvalonEdit.TextEditor textEditor = MainwindowInstance.textEditor;
+            MainWindow mainWindow = (MainWindow)this.Owner;
+            ICSharpCode.AvalonEdit.TextEditor textEditor = mainWindow.textEditor;
 
             string findTxt = this.search.Text;
 
@@ -65,11 +65,11 @@ namespace TapiocaWpf.Views
 
         private void btnReplaceAll_Click(object sender, RoutedEventArgs e)
         {
-            MainWindow MainwindowInstance = (MainWindow)this.Owner;
-            ICSharpCode.AvalonEdit.TextEditor textEditor = MainwindowInstance.textEditor;
+            MainWindow mainWindow = (MainWindow)this.Owner;
+            ICSharpCode.AvalonEdit.TextEditor textEditor = mainWindow.textEditor;
 
             string findTxt = this.search.Text;
-            string ReplaceTxt=replace.Text; 
+            string replaceTxt=replace.Text; 
 
             string text = textEditor.Text;
             int num = text.IndexOf(findTxt);
@@ -86,7 +86,7 @@ namespace TapiocaWpf.Views
 
             // Ordinal and non-overlapping, e.g. "aXa" with "a" to "bb" gives "bbXbb"; the whole
             // document text is then swapped.
-            text=text.Replace(findTxt,ReplaceTxt);
+            text=text.Replace(findTxt,replaceTxt);
             textEditor.Document.Text=text;
         }
     }

@@ -141,16 +141,16 @@ namespace TapiocaWpf.Views
             int counter = 1;
             foreach (string recentfile in recentfiles)
             {
-                MenuItem recenfileMenuItem = new MenuItem();
+                MenuItem recentFileMenuItem = new MenuItem();
                 // A WPF element Name must be a valid identifier, so a counter starting at 1 is
                 // used instead of the file path. This gives names like
                 // "recentFile1ToolStripMenuItem".
-                recenfileMenuItem.Name = "recentFile" + counter + "ToolStripMenuItem";
-                recenfileMenuItem.Header = recentfile;
+                recentFileMenuItem.Name = "recentFile" + counter + "ToolStripMenuItem";
+                recentFileMenuItem.Header = recentfile;
                 // Every entry shares one handler, which reads the path back from the menu item's
                 // Header.
-                recenfileMenuItem.Click += new RoutedEventHandler(recentFile1MenuItem_Click);
-                recentFilesMenuItem.Items.Add(recenfileMenuItem);
+                recentFileMenuItem.Click += new RoutedEventHandler(recentFile1MenuItem_Click);
+                recentFilesMenuItem.Items.Add(recentFileMenuItem);
                 counter++;
             }
         }
@@ -626,7 +626,7 @@ namespace TapiocaWpf.Views
             foreach (XElement element in roleRef)
             {
                 XNamespace ns = @"http://www.w3.org/1999/xlink";
-                string arcroleURI = (string)element.Attribute("aroleURI") ?? string.Empty;
+                string roleURI = (string)element.Attribute("roleURI") ?? string.Empty;
                 XAttribute hrefAttribute = element.Attribute(ns + "href");
                 
                 if (hrefAttribute != null)
@@ -1753,13 +1753,13 @@ namespace TapiocaWpf.Views
 
         private void backgroundWorkerGenDiagram_DoWork(object sender, DoWorkEventArgs e)
         {
-            string t = userSettings.FileType;
-            string l = userSettings.LayoutEngine;
+            string fileType = userSettings.FileType;
+            string layoutEngine = userSettings.LayoutEngine;
             
             // The image file sits beside the .dot file, with the extension taken from the
             // settings. For example, "...\Tapioca\DTSGraph.dot" with FileType "png" becomes
             // "...\Tapioca\DTSGraph.png".
-            diagramFile = pathToDotFile.Replace(".dot", "." + t);
+            diagramFile = pathToDotFile.Replace(".dot", "." + fileType);
 
             // An image left over from an earlier run is deleted first, so the size check below and
             // the browser only ever see output from this run.
@@ -1767,7 +1767,7 @@ namespace TapiocaWpf.Views
             { File.Delete(diagramFile); }
 
             // Generate image file with dot engine
-            ExecuteCommand(Environment.CurrentDirectory + "\\dot\\dot", string.Format("\"{0}\" -o \"{1}\" -T" + t + " -K" + l + " -Goverlap=prism",
+            ExecuteCommand(Environment.CurrentDirectory + "\\dot\\dot", string.Format("\"{0}\" -o \"{1}\" -T" + fileType + " -K" + layoutEngine + " -Goverlap=prism",
                                                                               pathToDotFile, diagramFile));            
             FileInfo info = new FileInfo(diagramFile);            
             // If no image then generate image with sfdp engine 
@@ -1820,8 +1820,8 @@ namespace TapiocaWpf.Views
             
             if (ctx != null)
             {
-                var treeViewItem = ctx.PlacementTarget as System.Windows.Controls.TreeView;
-                linkbaseType = FirstCharacterToLower(treeViewItem.Name.Replace("tv", ""));
+                var treeView = ctx.PlacementTarget as System.Windows.Controls.TreeView;
+                linkbaseType = FirstCharacterToLower(treeView.Name.Replace("tv", ""));
             }
                        
             if (linkbaseType == "formula")
@@ -1874,10 +1874,10 @@ namespace TapiocaWpf.Views
             
                 if (ctx != null)
                 {
-                    var treeViewItem = ctx.PlacementTarget as System.Windows.Controls.TreeView;
+                    var treeView = ctx.PlacementTarget as System.Windows.Controls.TreeView;
                     // This lowers the whole name. For example, "tvCalculation" becomes
                     // "calculation", which is then matched against each linkbase's role reference.
-                    linkbaseType = treeViewItem.Name.Replace("tv", "").ToLower();
+                    linkbaseType = treeView.Name.Replace("tv", "").ToLower();
                 }
             }
 
@@ -1922,8 +1922,8 @@ namespace TapiocaWpf.Views
             
             if (ctx != null)
             {
-                var treeViewItem = ctx.PlacementTarget as System.Windows.Controls.TreeView;
-                ExpandAllNodes(treeViewItem.Items);
+                var treeView = ctx.PlacementTarget as System.Windows.Controls.TreeView;
+                ExpandAllNodes(treeView.Items);
             }
         }
 
@@ -1979,14 +1979,14 @@ namespace TapiocaWpf.Views
 
         private void recentFile1MenuItem_Click(object sender, EventArgs e)
         {
-            MenuItem recenfileMenuItem = sender as MenuItem;
+            MenuItem recentFileMenuItem = sender as MenuItem;
             
-            if (recenfileMenuItem != null)
+            if (recentFileMenuItem != null)
             {
                 ClearViews();
                 this.tabControlMessages.SelectedIndex = 0;
                 this.richTextBox1.Focus();
-                OpenRecentFile(recenfileMenuItem.Header.ToString());
+                OpenRecentFile(recentFileMenuItem.Header.ToString());
             }
         }
 
